@@ -70,12 +70,9 @@ namespace TbtDchInstallerShared
             }
         }
 
-        /// <summary>
-        /// Returns the argument as is; nothing is quoted.
-        /// </summary>
         public static string WrapArgWithQuotesForRunProcess(string arg)
         {
-            return arg;
+            return "\"" + arg + "\"";
         }
     }
 }

@@ -80,6 +80,26 @@ namespace TbtDchInstallerTests
         }
 
         [Fact]
+        public void SignFile_PassesQuotedPathsAndCredentialsToSignScript()
+        {
+            var root = _NewTempDir();
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "Scripts")).FullName, "Credentials.txt"), "signer secret");
+            var folder = Directory.CreateDirectory(Path.Combine(root, "a b")).FullName;
+            var file = Path.Combine(folder, "driver.cat");
+            File.WriteAllText(file, "");
+            var logger = new ConsoleLogger("TEST");
+
+            var output = _CaptureConsole(() => _InDirectory(folder, () =>
+            {
+                Utilities.SignFile(file, logger);
+                Assert.Throws<Exception>(() => Utilities.SignFile(Path.Combine(folder, "missing.cat"), logger));
+            }));
+            Directory.Delete(root, true);
+
+            Assert.Contains("would sign " + file + " as user signer", output);
+        }
+
+        [Fact]
         public void GetDriverVersionFromInf_ReadsDriverVer()
         {
             var inf = Path.GetTempFileName();
