@@ -26,14 +26,15 @@ namespace TbtDchInstallerShared
                 process.Start();
                 logger?.Log("Process started");
 
-                // ReadToEnd returns only once the child closes its standard output, so the timeout
-                // below starts counting after that, not at start.
-                output = process.StandardOutput.ReadToEnd();
+                // Read in the background, so a child that keeps its standard output open still
+                // times out.
+                var outputReader = process.StandardOutput.ReadToEndAsync();
 
                 process.WaitForExit(timeoutMs);
 
                 if (process.HasExited)
                 {
+                    output = outputReader.Result;
                     logger?.Log("Finished running process " + fileName + " with args - " + args);
                     logger?.Log("--------------------------------------------------------");
                     logger?.Log("Process output:");

@@ -17,7 +17,7 @@ namespace TbtDchInstallerShared
             }
 
             // Use the latest version of Wix tools
-            return Path.GetFullPath(wixBinariesPath.OrderByDescending(d => d).ElementAt(0) + @"\tools\bin");
+            return Path.GetFullPath(wixBinariesPath.OrderByDescending(d => new Version(System.Text.RegularExpressions.Regex.Match(Path.GetFileName(d), @"\d+(\.\d+)+").Value)).ElementAt(0) + @"\tools\bin");
         }
 
         /// <summary>

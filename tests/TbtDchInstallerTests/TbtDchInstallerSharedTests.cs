@@ -54,6 +54,9 @@ namespace TbtDchInstallerTests
             string output;
             Assert.Equal(-1, ProcessRunner.RunProcess("sh", "-c \"echo out; exec >&-; sleep 10\"", out output, timeoutMs: 200));
             Assert.Equal(string.Empty, output);
+
+            Assert.Equal(-1, ProcessRunner.RunProcess("sh", "-c \"echo out; sleep 10\"", out output, timeoutMs: 200));
+            Assert.Equal(string.Empty, output);
         }
 
         [Fact]
@@ -72,6 +75,7 @@ namespace TbtDchInstallerTests
             {
                 Assert.Throws<DirectoryNotFoundException>(() => Utilities.GetWixBinariesPath());
 
+                Directory.CreateDirectory(Path.Combine(packages, "WixSharp.wix.bin.3.9.1"));
                 Directory.CreateDirectory(Path.Combine(packages, "WixSharp.wix.bin.3.11.2"));
                 Directory.CreateDirectory(Path.Combine(packages, "WixSharp.wix.bin.3.14.0"));
                 Assert.Equal(Path.Combine(packages, "WixSharp.wix.bin.3.14.0", "tools", "bin"), Utilities.GetWixBinariesPath());
