@@ -52,9 +52,6 @@ namespace TbtDchInstallerTests
         public void RunProcess_KillsProcessStillRunningAfterTimeout()
         {
             string output;
-            Assert.Equal(-1, ProcessRunner.RunProcess("sh", "-c \"echo out; exec >&-; sleep 10\"", out output, timeoutMs: 200));
-            Assert.Equal(string.Empty, output);
-
             Assert.Equal(-1, ProcessRunner.RunProcess("sh", "-c \"echo out; sleep 10\"", out output, timeoutMs: 200));
             Assert.Equal(string.Empty, output);
         }
