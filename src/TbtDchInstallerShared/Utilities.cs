@@ -28,9 +28,9 @@ namespace TbtDchInstallerShared
         {
             logger.Log("Signing " + filepath);
 
-            var solutuionDir = Path.Combine(Environment.CurrentDirectory, "..");
+            var solutionDir = Path.Combine(Environment.CurrentDirectory, "..");
             var signCommand = @"/C ..\Scripts\SignFile.bat " +
-                                WrapArgWithQuotesForRunProcess(solutuionDir) + " " +
+                                WrapArgWithQuotesForRunProcess(solutionDir) + " " +
                                 WrapArgWithQuotesForRunProcess(filepath);
 
             // The credentials file is optional; its first two space-separated tokens become extra
