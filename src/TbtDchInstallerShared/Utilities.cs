@@ -29,7 +29,7 @@ namespace TbtDchInstallerShared
             logger.Log("Signing " + filepath);
 
             var solutionDir = Path.Combine(Environment.CurrentDirectory, "..");
-            var signCommand = @"/C ..\Scripts\SignFile.bat " +
+            var signCommand = "/C " + TbtDchInstallerConfig.SignFileScriptPath + " " +
                                 WrapArgWithQuotesForRunProcess(solutionDir) + " " +
                                 WrapArgWithQuotesForRunProcess(filepath);
 
