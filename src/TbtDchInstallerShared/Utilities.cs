@@ -39,8 +39,8 @@ namespace TbtDchInstallerShared
             {
                 using (var sr = new StreamReader(TbtDchInstallerConfig.SignCredentialsFilePath))
                 {
-                    var line = sr.ReadToEnd().Split(' ');
-                    signCommand += " " + line[0] + " " + line[1];
+                    var credentials = sr.ReadToEnd().Split(' ');
+                    signCommand += " " + credentials[0] + " " + credentials[1];
                 }
             }
 
