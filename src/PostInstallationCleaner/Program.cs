@@ -16,11 +16,10 @@ namespace PostInstallationCleaner
         static int Main()
         {
             // Every logical drive root is checked, whatever the drive type.
-            var logDrives = Environment.GetLogicalDrives();
-            foreach (string logDrive in logDrives)
+            foreach (string logicalDrive in Environment.GetLogicalDrives())
             {
-                DeleteFolderIfEmpty(logDrive, "ProgramFilesFolder");
-                DeleteFolderIfEmpty(logDrive, "ProgramFiles64Folder");
+                DeleteFolderIfEmpty(logicalDrive, "ProgramFilesFolder");
+                DeleteFolderIfEmpty(logicalDrive, "ProgramFiles64Folder");
             }
 
             return 0;
